@@ -761,9 +761,8 @@ namespace SQLF
         }
 
         /// <summary>
-        /// Lines are joined without a separator, so a statement split across lines needs its own
-        /// spaces at line ends. A ';' ends a SELECT or DELETE. Other commands are complete on one
-        /// line.
+        /// Lines are joined with a space, as typed continuation lines are. A ';' ends a SELECT or
+        /// DELETE. Other commands are complete on one line.
         /// </summary>
         private void ExecuteFile(string sCmd)
         {
@@ -777,7 +776,7 @@ namespace SQLF
                     string sSQL = "";
                     while ((sLine = sr.ReadLine()) != null)
                     {
-                        sSQL = sSQL + sLine;
+                        sSQL = sSQL + " " + sLine;
                         ProcessLineResult eLineResult = ProcessLine(sSQL);
 
                         // EXIT in a file stops only the file; the interactive loop keeps running.
