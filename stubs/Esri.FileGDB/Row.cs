@@ -26,22 +26,22 @@ namespace Esri.FileGDB
             FieldType? eType = _tableFields.Find(sName)?.Type;
             if (eType == FieldType.OID) return false;
             if (eType == FieldType.Geometry) return Gdal.OGR_F_GetGeometryRef(Feature) == IntPtr.Zero;
-            return Gdal.OGR_F_IsFieldSetAndNotNull(Feature, Field(sName)) == 0;
+            return Gdal.OGR_F_IsFieldSetAndNotNull(Feature, Index(sName)) == 0;
         }
 
         public string GetString(string sName) => Gdal.GetString(Feature, sName);
 
-        public int GetInteger(string sName) => Gdal.OGR_F_GetFieldAsInteger(Feature, Field(sName));
+        public int GetInteger(string sName) => Gdal.OGR_F_GetFieldAsInteger(Feature, Index(sName));
 
         public short GetShort(string sName) => (short)GetInteger(sName);
 
-        public double GetDouble(string sName) => Gdal.OGR_F_GetFieldAsDouble(Feature, Field(sName));
+        public double GetDouble(string sName) => Gdal.OGR_F_GetFieldAsDouble(Feature, Index(sName));
 
         public float GetFloat(string sName) => (float)GetDouble(sName);
 
         public DateTime GetDate(string sName)
         {
-            Gdal.OGR_F_GetFieldAsDateTimeEx(Feature, Field(sName), out int iYear, out int iMonth,
+            Gdal.OGR_F_GetFieldAsDateTimeEx(Feature, Index(sName), out int iYear, out int iMonth,
                 out int iDay, out int iHour, out int iMinute, out float fSecond, out int iTZFlag);
             return new DateTime(iYear, iMonth, iDay, iHour, iMinute, 0).AddSeconds(fSecond);
         }
@@ -65,6 +65,6 @@ namespace Esri.FileGDB
             throw new Exception("The table has no GlobalID field.");
         }
 
-        private int Field(string sName) => Gdal.FieldIndex(Feature, sName);
+        private int Index(string sName) => Gdal.FieldIndex(Feature, sName);
     }
 }
