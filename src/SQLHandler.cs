@@ -52,6 +52,8 @@ namespace SQLF
             {
                 Console.Write("\nSQL> ");
                 sUserInput = Console.ReadLine();
+                // End of input ends the session as EXIT does, so the database is still closed.
+                if (sUserInput == null) break;
 
                 ProcessLineResult eLineResult = ProcessLine(sUserInput);
 
@@ -61,12 +63,14 @@ namespace SQLF
 
                 // Continuation lines are numbered from 2, as the first line was line 1. Each new
                 // line is joined to the text so far with a space and the whole statement is parsed
-                // again.
+                // again. End of input drops the unfinished statement.
                 int iPrompt = 2;
                 while (true)
                 {
                     Console.Write(iPrompt.ToString().PadLeft(3) + "  ");
-                    sUserInput = sUserInput + " " + Console.ReadLine();
+                    string sNextLine = Console.ReadLine();
+                    if (sNextLine == null) break;
+                    sUserInput = sUserInput + " " + sNextLine;
                     eLineResult = ProcessLine(sUserInput);
                     // Exit is not checked here, because a statement already under way as SELECT or
                     // DELETE can only finish as Complete or stay Incomplete.
@@ -555,11 +559,14 @@ namespace SQLF
 
             bool bFirstTimeForOutput = true;
             int iCount = 0;
-            Dictionary<string, FieldType> RowFieldTypes = new Dictionary<string,FieldType>();
+            // Keyed without regard to case, as the column names were upper-cased above.
+            Dictionary<string, FieldType> RowFieldTypes =
+                new Dictionary<string,FieldType>(StringComparer.OrdinalIgnoreCase);
+            Table table = null;
             
             try
             {
-                Table table = _gdb.OpenTable(sTableName);
+                table = _gdb.OpenTable(sTableName);
                 EnumRows ERs = table.Search(sWhatToSelect, sWhereClause, RI);
 
                 foreach (Row r in ERs)
@@ -698,8 +705,6 @@ namespace SQLF
 
                 } // rows
 
-                table.Close();
-
                 if (bCountStar)
                 {
                     Cols = new List<string>();
@@ -757,6 +762,10 @@ namespace SQLF
             {
                 string sMsg = "Error executing SQL:\n" + e.Message;
                 Console.WriteLine(sMsg);
+            }
+            finally
+            {
+                if (table != null) table.Close();
             }
         }
 

@@ -67,6 +67,9 @@ namespace SQLF.Tests
         public void GoodPathConnectsAndExitEnds()
         {
             Assert.Equal("Enter file gdb: Connected.\n\nSQL> ", Run(_sGdb, "EXIT"));
+            // Input that runs out without EXIT, even inside a statement, ends the session too.
+            Assert.EndsWith("SQL> SAMPLES\n\nSQL> ", Run(_sGdb, "LIST TABLES"));
+            Assert.EndsWith("SQL>   2    3  \nSQL> ", Run(_sGdb, "SELECT name", "FROM samples"));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace Esri.FileGDB
 
         /// <summary>
         /// The where clause goes to GDAL as it is. sSubfields is "*" or a comma-separated list;
-        /// listed names keep the caller's spelling, and a name that matches no field is left out.
+        /// listed fields keep their stored names, and a name that matches no field is left out.
         /// </summary>
         public EnumRows Search(string sSubfields, string sWhereClause, RowInstance eInstance)
         {
@@ -39,7 +39,7 @@ namespace Esri.FileGDB
                 rowFields = new FieldInfo(sSubfields.Split(',')
                     .Select(s => s.Trim())
                     .Where(s => FieldInformation.Find(s) != null)
-                    .Select(s => FieldInformation.Find(s) with { Name = s })
+                    .Select(s => FieldInformation.Find(s))
                     .ToList());
             }
             return new EnumRows(_hLayer, FieldInformation, rowFields, eInstance);
