@@ -37,9 +37,8 @@ namespace Esri.FileGDB
             if (sSubfields.Trim() != "*")
             {
                 rowFields = new FieldInfo(sSubfields.Split(',')
-                    .Select(s => s.Trim())
-                    .Where(s => FieldInformation.Find(s) != null)
-                    .Select(s => FieldInformation.Find(s))
+                    .Select(s => FieldInformation.Find(s.Trim()))
+                    .Where(f => f != null)
                     .ToList());
             }
             return new EnumRows(_hLayer, FieldInformation, rowFields, eInstance);
