@@ -256,17 +256,17 @@ namespace SQLF
                 FieldInfo fieldInfoDescription = table.FieldInformation;
 
                 List<List<string>> Results = new List<List<string>>();
-                List<int> Cols = new List<int>();
+                List<int> Widths = new List<int>();
                 
                 List<string> Row = new List<string>();
                 Row.Add("Name");
                 // Starting widths equal the header lengths. The Null? column is fixed at 8, the
                 // length of "NOT NULL", because its values are never longer.
-                Cols.Add(4);
+                Widths.Add(4);
                 Row.Add("Null?");
-                Cols.Add(8);
+                Widths.Add(8);
                 Row.Add("Type");
-                Cols.Add(4);
+                Widths.Add(4);
                 Results.Add(Row);
 
                 for (int i = 0; i < fieldInfoDescription.Count; i++)
@@ -274,7 +274,7 @@ namespace SQLF
                     Row = new List<string>();
                     string sName = fieldInfoDescription.GetFieldName(i);
                     Row.Add(sName);
-                    if (sName.Length > Cols[0]) Cols[0] = sName.Length;
+                    if (sName.Length > Widths[0]) Widths[0] = sName.Length;
                     
                     bool bNullable = fieldInfoDescription.GetFieldIsNullable(i);
                     if (bNullable)
@@ -330,7 +330,7 @@ namespace SQLF
                     // A type name is left empty when it matches none of the cases above.
                     if (sType.Length > MaxLen) sType = sType.Substring(0, MaxLen);
                     Row.Add(sType);
-                    if (sType.Length > Cols[2]) Cols[2] = sType.Length;
+                    if (sType.Length > Widths[2]) Widths[2] = sType.Length;
 
                     Results.Add(Row);
                 }
@@ -338,7 +338,7 @@ namespace SQLF
                 // Closed only on success; an exception skips this line and goes to the message.
                 table.Close();
 
-                OutputResults(Results, Cols);
+                OutputResults(Results, Widths);
             }
             catch (Exception e)
             {
@@ -397,13 +397,13 @@ namespace SQLF
                 }
 
                 List<List<string>> Results = new List<List<string>>();
-                List<int> Cols = new List<int>();
+                List<int> Widths = new List<int>();
                 
                 List<string> Row = new List<string>();
                 Row.Add("Code");
-                Cols.Add(4);
+                Widths.Add(4);
                 Row.Add("Value");
-                Cols.Add(5);
+                Widths.Add(5);
                 Results.Add(Row);
 
                 foreach (XElement xEntry in xCodedVals.Elements())
@@ -427,16 +427,16 @@ namespace SQLF
                         string sCode = xCode.Value;
                         if (sCode.Length > MaxLen) sCode = sCode.Substring(0, MaxLen);
                         Row.Add(sCode);
-                        if (sCode.Length > Cols[0]) Cols[0] = sCode.Length;
+                        if (sCode.Length > Widths[0]) Widths[0] = sCode.Length;
                         string sName = xName.Value;
                         if (sName.Length > MaxLen) sName = sName.Substring(0, MaxLen);
                         Row.Add(sName);
-                        if (sName.Length > Cols[1]) Cols[1] = sName.Length;
+                        if (sName.Length > Widths[1]) Widths[1] = sName.Length;
                         Results.Add(Row);
                     }
                 }
 
-                OutputResults(Results, Cols);
+                OutputResults(Results, Widths);
             }
             catch (Exception e)
             {
@@ -817,7 +817,7 @@ namespace SQLF
         /// Prints rows padded to the given widths. A dashed underline follows only the first row,
         /// which is taken to be the header. Rows shorter than the width list are allowed.
         /// </summary>
-        private void OutputResults(List<List<string>> Results, List<int> Cols)
+        private void OutputResults(List<List<string>> Results, List<int> Widths)
         {
             bool bFirstTime = true;
 
@@ -828,7 +828,7 @@ namespace SQLF
                 for (int i = 0; i < Result.Count; i++)
                 {
                     string sVal = Result[i];
-                    SB.Append(sVal.PadRight(Cols[i]));
+                    SB.Append(sVal.PadRight(Widths[i]));
                     SB.Append(" ");
                 }
 
@@ -837,9 +837,9 @@ namespace SQLF
                 if (bFirstTime)
                 {
                     StringBuilder SBColWidths = new StringBuilder();
-                    foreach (int i in Cols)
+                    foreach (int iWidth in Widths)
                     {
-                        SBColWidths.Append("".PadRight(i, '-'));
+                        SBColWidths.Append("".PadRight(iWidth, '-'));
                         SBColWidths.Append(" ");
                     }
                     Console.WriteLine(SBColWidths.ToString());
